@@ -11,7 +11,7 @@ public class LoadTests
     [Fact]
     public void EveryHookedMethodCarriesAPatchOwnedByThePlugin()
     {
-        Host.LoadPlugin();
+        World.LoadPlugin();
         string guid = typeof(Plugin).GetCustomAttribute<BepInPlugin>().GUID;
         MethodBase[] hooked =
         {

@@ -22,7 +22,7 @@ public class StartOfRound : NetworkBehaviour
         Instance = this;
     }
 
-    // Called by the engine when the round's scene starts; the game sets up its ship here.
+    // Called by the engine when the round's scene starts.
     public void Start() { }
 }
 

@@ -3,6 +3,7 @@ using MonoMod.Utils;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection.Emit;
+using System.Runtime.CompilerServices;
 using System;
 using UnityEngine;
 using Object = UnityEngine.Object;
@@ -18,10 +19,10 @@ namespace LegalCompany
         /// </summary>
         static StartMatchLever startMatchLever = null;
         /// <summary>
-        /// Negative means no distance recorded; the AvoidClosestPlayer prefix only overrides
-        /// mostOptimalDistance when this is zero or more.
+        /// Kept per Flowerman. Negative or absent means no distance recorded; the AvoidClosestPlayer
+        /// prefix only overrides mostOptimalDistance when its own is zero or more.
         /// </summary>
-        static float tempNodeDistance = -1;
+        static readonly ConditionalWeakTable<FlowermanAI, StrongBox<float>> tempNodeDistance = new ConditionalWeakTable<FlowermanAI, StrongBox<float>>();
 
         [HarmonyPatch(typeof(StartOfRound), "Start")]
         [HarmonyPostfix]
@@ -550,9 +551,8 @@ namespace LegalCompany
         [HarmonyPostfix]
         static void PostChooseFarthestNodeFromPosition(FlowermanAI __instance)
         {
-            // Reset per spawned Flowerman so a distance kept from a previous one isn't reused
-            // before a node is chosen.
-            tempNodeDistance = -1;
+            // Reset for each spawned Flowerman, so no distance is used before it chooses a node.
+            tempNodeDistance.GetOrCreateValue(__instance).Value = -1;
         }
 
         [HarmonyPatch(typeof(EnemyAI), "ChooseFarthestNodeFromPosition")]
@@ -566,7 +566,7 @@ namespace LegalCompany
                 case FlowermanAI flowerman:
                     // Captured right after a farthest node is chosen, when mostOptimalDistance
                     // holds the distance found for that node.
-                    tempNodeDistance = flowerman.mostOptimalDistance;
+                    tempNodeDistance.GetOrCreateValue(flowerman).Value = flowerman.mostOptimalDistance;
                     break;
                 default:
                     break;
@@ -580,9 +580,9 @@ namespace LegalCompany
             // The real value is saved in __state, and the postfix restores it, so the override
             // lasts only for this call.
             __state = __instance.mostOptimalDistance;
-            if(tempNodeDistance >= 0)
+            if(tempNodeDistance.TryGetValue(__instance, out StrongBox<float> nodeDistance) && nodeDistance.Value >= 0)
             {
-                __instance.mostOptimalDistance = tempNodeDistance;
+                __instance.mostOptimalDistance = nodeDistance.Value;
             }
         }
 

@@ -164,16 +164,18 @@ public class ItemAndEnemyTests
     }
 
     [Fact]
-    public void NewlyStartedBrackenClearsTheRecordedDistance()
+    public void EachBrackenAvoidsWithItsOwnRecordedDistance()
     {
         LoadPlugin();
-        BrackenWithANode20Away();
-        FlowermanAI bracken = World.Spawn<FlowermanAI>();
-        bracken.Start();
-        bracken.mostOptimalDistance = 3f;
+        FlowermanAI chose = BrackenWithANode20Away();
+        FlowermanAI started = World.Spawn<FlowermanAI>();
+        started.Start();
+        chose.mostOptimalDistance = started.mostOptimalDistance = 3f;
 
-        bracken.AvoidClosestPlayer();
+        chose.AvoidClosestPlayer();
+        started.AvoidClosestPlayer();
 
-        Assert.False(bracken.evadingPlayer);
+        Assert.True(chose.evadingPlayer);
+        Assert.False(started.evadingPlayer);
     }
 }

@@ -549,7 +549,7 @@ namespace LegalCompany
 
         [HarmonyPatch(typeof(FlowermanAI), "Start")]
         [HarmonyPostfix]
-        static void PostChooseFarthestNodeFromPosition(FlowermanAI __instance)
+        static void FlowermanAIPostStart(FlowermanAI __instance)
         {
             // Reset for each spawned Flowerman, so no distance is used before it chooses a node.
             tempNodeDistance.GetOrCreateValue(__instance).Value = -1;

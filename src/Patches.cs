@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection.Emit;
 using System.Runtime.CompilerServices;
-using System;
 using UnityEngine;
 using Object = UnityEngine.Object;
 
@@ -593,15 +592,4 @@ namespace LegalCompany
             __instance.mostOptimalDistance = __state;
         }
     }
-}
-
-namespace Microsoft.CodeAnalysis
-{
-    internal sealed class EmbeddedAttribute : Attribute { }
-}
-
-namespace System.Runtime.CompilerServices
-{
-    [AttributeUsageAttribute(AttributeTargets.Module, AllowMultiple = false, Inherited = false)]
-    internal sealed class RefSafetyRulesAttribute : Attribute { public readonly int Version; public RefSafetyRulesAttribute(int m) { Version = m; } }
 }

@@ -307,8 +307,7 @@ namespace LegalCompany
                             Item item = __instance.allItemsList.itemsList.FirstOrDefault((item) => { return item.name == itemID.Key; });
                             if(item != null)
                             {
-                                SpawnableItemWithRarity itemWithRarity = new SpawnableItemWithRarity() { spawnableItem = item, rarity = itemID.Value };
-                                level.spawnableScrap.Add(itemWithRarity);
+                                level.spawnableScrap.Add(new SpawnableItemWithRarity() { spawnableItem = item, rarity = itemID.Value });
                                 Plugin.Logger.LogDebug($"{level.name}.spawnableScrap: +({item.itemName}, {itemID.Value})");
                             }
                         }
